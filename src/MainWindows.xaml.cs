@@ -1018,7 +1018,7 @@ namespace RGBMatrix
             {
                 playTimer.Stop();
             }
-            if (!e.Data.GetDataPresent("draggedSequenzImage") || sender == e.Source)
+            if (!e.Data.GetDataPresent("mySequenzImage") || sender == e.Source)
             {
                 e.Effects = DragDropEffects.None;
             }
@@ -1092,7 +1092,7 @@ namespace RGBMatrix
         /// <seealso cref="ListViewSequenzList_Drop"/>
         private void ListViewSequenzList_DragEnter(object sender, DragEventArgs e)
         {
-            if (!e.Data.GetDataPresent("draggedSequenz") || sender == e.Source)
+            if (!e.Data.GetDataPresent("mySequenz") || sender == e.Source)
             {
                 e.Effects = DragDropEffects.None;
             }

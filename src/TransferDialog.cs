@@ -819,11 +819,11 @@ namespace RGBMatrix
         }
     }
 
-    public class UIntExpression : ValidationRule
+    public class RepetitionExpression : ValidationRule
     {
         SequenzDialog sequenzDialog;
 
-        public UIntExpression(SequenzDialog sequenzDialog)
+        public RepetitionExpression(SequenzDialog sequenzDialog)
         {
             this.sequenzDialog = sequenzDialog;
         }
