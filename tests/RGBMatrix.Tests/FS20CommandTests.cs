@@ -8,15 +8,16 @@ namespace RGBMatrix.Tests
         [Fact]
         public void BytesRoundTripKeepsEveryDigit()
         {
-            FS20Command command = new FS20Command() { HouseCode = 43214321, Adress = 2413, Command = 0x12 };
+            FS20Command command = new FS20Command() { HouseCode = 23424432, Adress = 3242, Command = 0x12 };
 
             byte[] bytes = command.FS20CommandToBytes();
             FS20Command back = FS20Command.BytesToFS20Command(bytes);
 
-            // 4321 4321 is 3,2,1,0 3,2,1,0 in two bits each: 0xE4 0xE4; 2413 is 1,3,0,2: 0x72.
-            Assert.Equal(new byte[] { 0xE4, 0xE4, 0x72, 0x12 }, bytes);
-            Assert.Equal(43214321, back.HouseCode);
-            Assert.Equal(2413, back.Adress);
+            // Each digit d is d - 1 in two bits, first digit on top: 2342 4432 gives 01 10 11 01, 11 11 10 01
+            // and 3242 gives 10 01 11 01.
+            Assert.Equal(new byte[] { 0x6D, 0xF9, 0x9D, 0x12 }, bytes);
+            Assert.Equal(23424432, back.HouseCode);
+            Assert.Equal(3242, back.Adress);
             Assert.Equal(0x12, back.Command);
             Assert.Equal(FS20Command.CommandToString(0x12), back.CommandString);
         }
