@@ -205,9 +205,9 @@ namespace RGBMatrix
             {
                 try
                 {
-                    // The display is stopped before talking to the device, and success reflects
-                    // that step; the finally block restarts it whenever the device is still
-                    // connected, even after an exception.
+                    // The display is stopped before talking to the device, and an exception
+                    // counts as failure; the finally block restarts it whenever the device is
+                    // still connected.
                     if (success = MainWindows.StopDisplay(device))
                     {
                         // Channel values are scaled down per brightness level: level 1 uses two
@@ -243,7 +243,10 @@ namespace RGBMatrix
                         }
                     }
                 }
-                catch { }
+                catch
+                {
+                    success = false;
+                }
                 finally
                 {
                     if (device != null && device.IsConnected)
@@ -301,7 +304,10 @@ namespace RGBMatrix
                         }
                     }
                 }
-                catch { }
+                catch
+                {
+                    success = false;
+                }
                 finally
                 {
                     if (device != null && device.IsConnected)

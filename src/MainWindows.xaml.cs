@@ -1473,8 +1473,7 @@ namespace RGBMatrix
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(SaveSequenzList));
             try
             {
-                // As in OpenSequenzList, errors opening the file are ignored silently and only
-                // serialization errors are reported.
+                // Errors opening the file and serialization errors are both reported.
                 using (TextWriter writer = new StreamWriter(filename))
                 {
                     try
@@ -1495,8 +1494,12 @@ namespace RGBMatrix
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                TransferDialog transferDialog = new TransferDialog();
+                transferDialog.Owner = this;
+                transferDialog.Message = "Die Sequenzliste konnte nicht gespeichert werden.\r\n" + ex.Message;
+                transferDialog.ShowDialog();
             }
         }
 
@@ -1645,6 +1648,7 @@ namespace RGBMatrix
                                 // row 2. (p - p % 8) / 8 equals p / 8 for these values.
                                 newSequenzImage.Pixels[p] = SequenzImage.ColorFromColor(resizedImage.GetPixel(p % 8, ((p - p % 8) / 8)));
                             }
+                            resizedImage.Dispose();
                             newSequenzImage.PixelImage = newSequenzImage.PixelsAsBitmapImage();
                             // Imported images are appended at the end of the sequence, not after
                             // CurrentImage.
@@ -1669,6 +1673,7 @@ namespace RGBMatrix
                         {
                             newSequenzImage.Pixels[p] = SequenzImage.ColorFromColor(resizedImage.GetPixel(p % 8, ((p - p % 8) / 8)));
                         }
+                        resizedImage.Dispose();
                         newSequenzImage.PixelImage = newSequenzImage.PixelsAsBitmapImage();
                         CurrentSequenz.SequenzImageList.Add(newSequenzImage);
                     }
@@ -1680,6 +1685,7 @@ namespace RGBMatrix
                         transferDialog.ShowDialog();
                     }
                 }
+                image.Dispose();
             }
             AutoSave();
         }
@@ -2021,7 +2027,7 @@ namespace RGBMatrix
                 }
             }
             else if (e.Key == System.Windows.Input.Key.X && e.KeyboardDevice.Modifiers == System.Windows.Input.
-                     ModifierKeys.Control)
+                     ModifierKeys.Control && CurrentSequenz != null)
             {
                 coppiedImages.Clear();
                 for (int i = 0; i < listViewSequenz.SelectedItems.Count; i++)
@@ -2052,8 +2058,8 @@ namespace RGBMatrix
                         // Pasting goes after the item in SelectedItems that was selected last,
                         // which need not be the lowest one in the list. Example: insertion point 4
                         // and three copies put the new images at 5, 6 and 7, and index 7 becomes
-                        // CurrentImage.
-                        int currentIndex = CurrentSequenz.SequenzImageList.IndexOf((SequenzImage)listViewSequenz.SelectedItems[listViewSequenz.SelectedItems.Count - 1]);
+                        // CurrentImage. Without a selection, e.g. right after a cut, they go at the end.
+                        int currentIndex = listViewSequenz.SelectedItems.Count == 0 ? CurrentSequenz.SequenzImageList.Count - 1 : CurrentSequenz.SequenzImageList.IndexOf((SequenzImage)listViewSequenz.SelectedItems[listViewSequenz.SelectedItems.Count - 1]);
                         for (int i = 0; i < coppiedImages.Count; i++)
                         {
                             CurrentSequenz.SequenzImageList.Insert(currentIndex + 1 + i, coppiedImages[i].Clone());

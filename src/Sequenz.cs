@@ -370,7 +370,7 @@ namespace RGBMatrix
             // and "a-b" becomes "a-b - 1", because "b" is no number.
             if (Name.Contains("-"))
             {
-                tempSequenz.Name = Name.Substring(0, Name.LastIndexOf("-"));
+                tempSequenz.Name = Name.Substring(0, Name.LastIndexOf("-")).TrimEnd();
                 int tempCount = 0;
                 if (int.TryParse(Name.Substring(Name.LastIndexOf("-") + 1), out tempCount))
                 {

@@ -234,8 +234,8 @@ namespace RGBMatrix
             {
                 int tempInt = value;
                 // Example: 130 becomes 120 and 150 becomes 160. A value that is exactly 20 above a
-                // multiple of 40 passes through unchanged.
-                if (tempInt % 40 != 0 && tempInt % 40 > 20)
+                // multiple of 40 rounds up, as in the getter.
+                if (tempInt % 40 != 0 && tempInt % 40 >= 20)
                 {
                     tempInt = tempInt - (tempInt % 40) + 40;
                 }
@@ -541,10 +541,10 @@ namespace RGBMatrix
             if (e.Key == Key.Return)
             {
                 // Enter / Return Key gedrückt
-                if (this.button1.IsEnabled)
+                if (this.button1.IsEnabled && Validator.IsValid(this))
                 {
 
-                    // Same steps as the OK button, but Enter skips the validation check. It only
+                    // Same steps as the OK button, including the validation check. It also
                     // requires the OK button to be enabled.
                     DialogResult = true;
                     SetRepetition();

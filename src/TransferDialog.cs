@@ -108,16 +108,16 @@ namespace RGBMatrix
         {
             bool unique = false;
             string name = sequenz.Name;
-            if (sequenz.Name.Contains("-"))
+            if (sequenz.Name.Contains("-") && int.TryParse(sequenz.Name.Substring(sequenz.Name.LastIndexOf("-") + 1), out _))
             {
-                // Text before the last '-' is the base name; a name with a '-' that is not a
-                // counter, such as "A-B", is split the same way.
+                // Text before the last '-' is the base name when a counter follows it; a name such
+                // as "A-B" is kept whole.
                 name = sequenz.Name.Substring(0, sequenz.Name.LastIndexOf("-")).Trim();
             }
             int uniqNumber = 0;
             if (sequenz.Name.Contains("-"))
             {
-                // A non-numeric suffix leaves uniqNumber at 0, so the base name alone is tried
+                // A non-numeric suffix leaves uniqNumber at 0, so the whole name alone is tried
                 // first.
                 int.TryParse(sequenz.Name.Substring(sequenz.Name.LastIndexOf("-") + 1), out uniqNumber);
             }
@@ -371,6 +371,12 @@ namespace RGBMatrix
                     }
                     try
                     {
+                        // DeleteFlash takes the new serial only after a good erase; otherwise the
+                        // mirror does not match the device and nothing is written.
+                        if (usbDevice.Serial != OldSerial)
+                        {
+                            throw new InvalidOperationException(Message);
+                        }
                         ObservableCollection<FlashPage> pages = GetSequenzListBytes();
                         int UIrefresh = 0;
                         int size = 0;
@@ -465,6 +471,7 @@ namespace RGBMatrix
                     catch
                     {
                         done = false;
+                        usbDevice.Disconnect();
                     }
                 }
                 else
@@ -671,8 +678,8 @@ namespace RGBMatrix
                         if (pageBytes != null && pageBytes[0] == (byte)OPCODE.FLASHERASE && pageBytes[0] != (byte)ANSWER.NO)
                         {
                             // The device reports erase progress as a percentage in byte 1; it is
-                            // polled once a second until it reaches 99 or more.
-                            while (pageBytes != null && pageBytes[0] == (byte)OPCODE.FLASHERASE && pageBytes[0] != (byte)ANSWER.NO && pageBytes[1] < 99)
+                            // polled once a second until it reaches 100 or more.
+                            while (pageBytes != null && pageBytes[0] == (byte)OPCODE.FLASHERASE && pageBytes[0] != (byte)ANSWER.NO && pageBytes[1] < 100)
                             {
                                 Progress = pageBytes[1];
                                 Action EmptyDelegate = delegate () { };

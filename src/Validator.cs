@@ -19,7 +19,8 @@ namespace RGBMatrix
             while (localValues.MoveNext())
             {
                 LocalValueEntry entry = localValues.Current;
-                if (BindingOperations.IsDataBound(parent, entry.Property))
+                // GetBinding is null for a multi or priority binding, which is passed over.
+                if (BindingOperations.GetBinding(parent, entry.Property) != null)
                 {
                     Binding binding = BindingOperations.GetBinding(parent, entry.Property);
                     foreach (ValidationRule rule in binding.ValidationRules)
