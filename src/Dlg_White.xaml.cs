@@ -229,9 +229,9 @@ namespace RGBMatrix
                         // Command byte 87; the device acknowledges with 87 followed by 6.
                         bSend[0] = 87;
                         bSend[1] = (byte)BrightnessLevel;
-                        bSend[2] = (byte)((double)R * f);
-                        bSend[3] = (byte)((double)G * f);
-                        bSend[4] = (byte)((double)B * f);
+                        bSend[2] = (byte)(R * f);
+                        bSend[3] = (byte)(G * f);
+                        bSend[4] = (byte)(B * f);
                         byte[] bRecv = device.CommunicateToDevice(bSend, 0, 5);
                         if (bRecv != null && bRecv[0] == 87 && bRecv[1] == 6)
                         {
@@ -355,8 +355,8 @@ namespace RGBMatrix
                     {
                         // The marker ellipse is 10x10, so subtracting 5 centres it on the matched
                         // pixel.
-                        MarkerLeft = x * 1 - 5;
-                        MarkerTop = y * 1 - 5;
+                        MarkerLeft = x - 5;
+                        MarkerTop = y - 5;
                         found = true;
                         break;
                     }

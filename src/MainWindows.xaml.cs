@@ -372,7 +372,6 @@ namespace RGBMatrix
         /// <seealso cref="CurrentSequenz"/>
         private static void OnSequenzChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            Sequenz newValue = (Sequenz)e.NewValue;
             // Any change of sequence stops playback, so PlayTimer_Tick works on the sequence that
             // was selected when playback started.
             if (((MainWindows)d).playTimer.IsEnabled)
@@ -535,11 +534,7 @@ namespace RGBMatrix
         /// <seealso cref="Sequenz"/>
         private int CountSequenzes()
         {
-            int result = 0;
-
-            result = SequenzList.Count;
-
-            return result;
+            return SequenzList.Count;
         }
         /// <summary>
         /// wird aufgerufen, wenn der playTimer abgelaufen ist.
@@ -936,11 +931,7 @@ namespace RGBMatrix
                             // convert to at most four bytes, or CopyTo throws. BitConverter writes
                             // in the machine's byte order.
                             BitConverter.GetBytes(CurrentSequenz.ID).CopyTo(writeBytes, 1);
-                            byte[] readBytes = device.CommunicateToDevice(writeBytes, 0, 10);
-                            if (readBytes != null && readBytes[0] == (byte)'R')
-                            {
-                                _ = readBytes[1];
-                            }
+                            device.CommunicateToDevice(writeBytes, 0, 10);
                         }
                     }
                     catch
@@ -985,11 +976,7 @@ namespace RGBMatrix
                             // 'Q' takes no argument. The same stop/start framing as in PlaySequenz
                             // applies.
                             writeBytes[0] = (byte)'Q';
-                            byte[] readBytes = device.CommunicateToDevice(writeBytes, 0, 10);
-                            if (readBytes != null && readBytes[0] == (byte)'R')
-                            {
-                                _ = readBytes[1];
-                            }
+                            device.CommunicateToDevice(writeBytes, 0, 10);
                         }
                     }
                     catch

@@ -319,14 +319,14 @@ namespace RGBMatrix
             int temp = 0;
 
             if (Deleted)
-                temp += (int)0x80;
+                temp += 0x80;
 
             if (Next)
-                temp += (int)0x40;
+                temp += 0x40;
 
             // Repetition must stay within 0 to 63. A larger value would carry into the Next or
             // Deleted bits.
-            temp += (int)Repetition;
+            temp += Repetition;
 
             values[0] = (byte)temp;
 
@@ -340,7 +340,7 @@ namespace RGBMatrix
 
             // Inverse of the decoding: 80 ms gives 1 and 40 ms gives 0. Intervall is expected to
             // be a multiple of 40 between 40 and 10240, so the result fits in one byte.
-            temp = (int)((int)Intervall / 40) - (int) 1;
+            temp = Intervall / 40 - 1;
 
             values[7] = (byte)temp;
 

@@ -108,8 +108,7 @@ namespace RGBMatrix
     public static System.Drawing.Color ColorFromColor(Color value)
     {
       // Alpha is not carried over in either direction, and the result is always opaque.
-      System.Drawing.Color tmp = System.Drawing.Color.FromArgb(value.R, value.G, value.B);
-      return tmp;
+      return System.Drawing.Color.FromArgb(value.R, value.G, value.B);
     }
     /// <summary>
     /// Konvertiert ein Drawing zu einer Media Color
@@ -118,8 +117,7 @@ namespace RGBMatrix
     /// <returns>Farbe als Media Object</returns>
     public static Color ColorFromColor(System.Drawing.Color value)
     {
-      Color tmp = Color.FromRgb(value.R, value.G, value.B);
-      return tmp;
+      return Color.FromRgb(value.R, value.G, value.B);
     }
 
     #endregion -------------- Properties -------------
@@ -130,12 +128,10 @@ namespace RGBMatrix
     /// <returns>SequenzImage Matrix</returns>
     public SequenzImage Clone()
     {
-      SequenzImage returnValue = new SequenzImage
+      return new SequenzImage
       {
         Pixels = (Color[])Pixels.Clone()
       };
-      
-      return returnValue;
     }
     /// <summary>
     /// Färbt eine Bitmap anhand der in der SequenzImage gesetzen Pixel
@@ -176,9 +172,7 @@ namespace RGBMatrix
         rawImage[i * 4 + 2] = Pixels[i].R;
         rawImage[i * 4 + 3] = Pixels[i].A;
       }
-      BitmapSource bmp = BitmapSource.Create(width, height, 96, 96, pf, null, rawImage, rawStride);
-      
-      return bmp;
+      return BitmapSource.Create(width, height, 96, 96, pf, null, rawImage, rawStride);
     }
     /// <summary>
     /// Prüft ob eine BitmapSource von den Colorwerten her gleich mit den gesetzen Colorwerten im Array Pixels ist
@@ -283,8 +277,7 @@ namespace RGBMatrix
     {
       // Packs as R * 65536 + G * 256 + B. Example: (1, 2, 3) gives 65536 + 512 + 3 = 66051. Alpha
       // is dropped.
-      int returnValue = (int)(color.R) * 256 * 256 + (int)(color.G * 256) + (int)(color.B);
-      return returnValue;
+      return color.R * 256 * 256 + color.G * 256 + color.B;
     }
     /// <summary>
     /// Umwandlung des Integerwertes in einen Colorwert
@@ -294,11 +287,10 @@ namespace RGBMatrix
     private Color IntToColor(int rgb)
     {
       // Unpacks the 24-bit value again. Example: 66051 gives b = 3, g = 2, r = 1.
-      int b = (int)(rgb % 256);
-      int g = (int)((rgb - b) / 256) % 256;
-      int r = (int)(rgb - b - g * 256) / 256 / 256;
-      Color tmp = Color.FromRgb((byte)r, (byte)g, (byte)b);
-      return tmp;
+      int b = rgb % 256;
+      int g = (rgb - b) / 256 % 256;
+      int r = (rgb - b - g * 256) / 256 / 256;
+      return Color.FromRgb((byte)r, (byte)g, (byte)b);
     }
 
     #endregion -------------- Helfermethoden -------------

@@ -198,7 +198,7 @@ namespace RGBMatrix
                     }
                     else
                     {
-                        RadioButtonRepeat1.IsChecked = true; ;
+                        RadioButtonRepeat1.IsChecked = true;
                         TempRepetition2 = value;
                         TempRepetition1 = value;
                     }

@@ -487,13 +487,10 @@ namespace RGBMatrix
             {
                 Message = "Beim Übertragen der Sequenzen ist ein Fehler aufgetreten.\r\nBitte überprüfen Sie die Verbindung zum Gerät.";
             }
-            else if (checkFS20 && done)
+            else
             {
-                if (checkFS20 && done)
-                {
-                    OldSerial = usbDevice.Serial;
-                    Message = SequenzList.Count + "  Sequenzen erfolgreich übertragen.";
-                }
+                OldSerial = usbDevice.Serial;
+                Message = SequenzList.Count + "  Sequenzen erfolgreich übertragen.";
             }
         }
 
