@@ -457,14 +457,14 @@ namespace RGBMatrix
         private Sequenz GetUniqName(Sequenz sequenz)
         {
             // gibt einer neuen Sequenz einen eindeutigen Namen
-            string borderName = sequenz.Name;
+            string baseName = sequenz.Name;
             // A trailing "- number" is split off as the counter. Example: "Clock - 2" gives base
             // "Clock" and counter 2, while "Clock" without a dash gives counter 0. If the text
             // after the last dash is not a number, TryParse leaves 0 and only the text before the
             // dash is kept as base, so "Red-Blue" becomes base "Red".
             if (sequenz.Name.Contains("-"))
             {
-                borderName = sequenz.Name.Substring(0, sequenz.Name.LastIndexOf("-")).Trim();
+                baseName = sequenz.Name.Substring(0, sequenz.Name.LastIndexOf("-")).Trim();
             }
             int postfix = 0;
             if (sequenz.Name.Contains("-"))
@@ -482,7 +482,7 @@ namespace RGBMatrix
                 // itself. The callers shown add it only afterwards.
                 foreach (Sequenz item in SequenzList)
                 {
-                    if (item.Name == borderName + " - " + postfix || (item.Name == borderName && postfix == 0))
+                    if (item.Name == baseName + " - " + postfix || (item.Name == baseName && postfix == 0))
                     {
                         foundUniqName = false;
                         break;
@@ -490,11 +490,11 @@ namespace RGBMatrix
                 }
                 if (foundUniqName && postfix == 0)
                 {
-                    sequenz.Name = borderName;
+                    sequenz.Name = baseName;
                 }
                 else if (foundUniqName)
                 {
-                    sequenz.Name = borderName + " - " + postfix;
+                    sequenz.Name = baseName + " - " + postfix;
                 }
                 else
                 {
@@ -885,9 +885,9 @@ namespace RGBMatrix
                     // The collection is replaced rather than cleared, then one blank image is
                     // added, so the sequence has exactly one image afterwards.
                     CurrentSequenz.SequenzImageList = new ObservableCollection<SequenzImage>();
-                    SequenzImage newImaqe = new SequenzImage();
-                    CurrentSequenz.SequenzImageList.Add(newImaqe);
-                    CurrentImage = newImaqe;
+                    SequenzImage newImage = new SequenzImage();
+                    CurrentSequenz.SequenzImageList.Add(newImage);
+                    CurrentImage = newImage;
                     AutoSave();
                 }
                 Mask.Visibility = Visibility.Hidden;
@@ -1765,14 +1765,13 @@ namespace RGBMatrix
             // the window is sized to the work area instead.
             if (((MainWindows)sender).WindowState == WindowState.Maximized)
             {
-                // These locals shadow the fields of the same names, so the restore position saved
-                // by ButtonMaximize_Click is untouched. Their names are crossed: oldtop holds the
-                // left coordinate and is written back to Left.
-                double oldtop = ((MainWindows)sender).Left + 3;
-                double oldleft = ((MainWindows)sender).Top + 3;
+                // The position is kept in locals, so the restore position that
+                // ButtonMaximize_Click saved in the fields is untouched.
+                double left = ((MainWindows)sender).Left + 3;
+                double top = ((MainWindows)sender).Top + 3;
                 ((MainWindows)sender).WindowState = WindowState.Normal;
-                ((MainWindows)sender).Top = oldleft;
-                ((MainWindows)sender).Left = oldtop;
+                ((MainWindows)sender).Top = top;
+                ((MainWindows)sender).Left = left;
                 ((MainWindows)sender).Width = SystemParameters.WorkArea.Width - 1;
                 ((MainWindows)sender).Height = SystemParameters.WorkArea.Height;
             }

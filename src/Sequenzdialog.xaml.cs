@@ -414,7 +414,7 @@ namespace RGBMatrix
         /// </summary>
         private void ButtonLoadFS20Commands_Click(object sender, RoutedEventArgs e)
         {
-            bool stopped = false;
+            bool success = false;
             // Only devices with product ID 0xE01C can be chosen. Null means the user picked no
             // device.
             SiUSBXpDevice myConnectedDevice = SiUSBXPDeviceChooser.GetDeviceFromChooser(new List<ushort>() { 0xE01C }, Owner);
@@ -425,7 +425,7 @@ namespace RGBMatrix
                     // The display is stopped before the request is sent. The finally block
                     // restarts it and disconnects in every case, even when stopping fails or an
                     // exception occurs.
-                    if(stopped = MainWindows.StopDisplay(myConnectedDevice))
+                    if(success = MainWindows.StopDisplay(myConnectedDevice))
                     {
                         System.Threading.Thread.Sleep(10);
                         // Sende Kommando mit Länge an RGB
@@ -438,7 +438,7 @@ namespace RGBMatrix
                         // Letztes Kommando muss die eigene ID haben
                         if ((temp != null) && (temp[0] == 0x46) && (temp[0] != 0x15))
                         {
-                            stopped = true;
+                            success = true;
                             FS20CommandList = new ObservableCollection<FS20Command>();
                             // The reply is split into 5-byte records: 501 bytes give one header
                             // byte plus 100 commands.
@@ -455,7 +455,7 @@ namespace RGBMatrix
                         }
                         else
                         {
-                            stopped = false;
+                            success = false;
                         }
                     }
                 }
@@ -463,7 +463,7 @@ namespace RGBMatrix
                 {
                     // Any communication error counts as failure and shows the error dialog below
                     // instead of leaving the method.
-                    stopped = false;
+                    success = false;
                 }
                 finally
                 {
@@ -472,7 +472,7 @@ namespace RGBMatrix
                     myConnectedDevice.Disconnect();
                 }
 
-                if (stopped)
+                if (success)
                 {
                     if (FS20CommandList.Count > 0 && FS20Mode)
                     {
@@ -591,20 +591,20 @@ namespace RGBMatrix
         /// </summary>
         private void Slider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            double tempFrames = ((Slider)sender).Value;
+            double intervall = ((Slider)sender).Value;
             // Same rounding as in SequenzIntervall, so the text shows the stored value. Example:
             // 80 ms shows "80 ms bzw. 12.50 Hz".
-            if (tempFrames % 40 != 0 && tempFrames % 40 > 20)
+            if (intervall % 40 != 0 && intervall % 40 > 20)
             {
-                tempFrames = tempFrames - (tempFrames % 40) + 40;
+                intervall = intervall - (intervall % 40) + 40;
             }
-            else if (tempFrames % 40 != 0 && tempFrames % 40 < 20)
+            else if (intervall % 40 != 0 && intervall % 40 < 20)
             {
-                tempFrames = (tempFrames - (tempFrames % 40));
+                intervall = (intervall - (intervall % 40));
             }
 
-            this.SequenzIntervall = (int)tempFrames;
-            this.IntervallString = tempFrames + " ms bzw. " + (1000 / tempFrames).ToString("F") + " Hz";
+            this.SequenzIntervall = (int)intervall;
+            this.IntervallString = intervall + " ms bzw. " + (1000 / intervall).ToString("F") + " Hz";
         }
 
         /// <summary>

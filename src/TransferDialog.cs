@@ -156,33 +156,33 @@ namespace RGBMatrix
         /// </summary>
         private void PrepareSequenzList()
         {
-            int Timecode = 0;
+            int sequenzID = 0;
             uint pageID = 61;
             uint byteIDinPage = 0;
             uint upperPageID = 0x00;
-            uint dummyPageID = 0;
+            uint stopOffset = 0;
 
             foreach (Sequenz item in SequenzList)
             {
-                item.ID = Timecode;
+                item.ID = sequenzID;
                 item.StartAdress = pageID * 1024 + byteIDinPage;
                 // Offset of the last image's first byte, measured from the current page start.
                 // Example: offset 0 with 4 images gives 576, so the stop lands on page 62 at
                 // offset 48.
-                dummyPageID = (uint)(byteIDinPage + (item.SequenzImageList.Count - 1) * 192);
-                upperPageID = pageID + (dummyPageID - dummyPageID % 528) / 528;
-                dummyPageID = dummyPageID % 528;
-                item.StopAdress = upperPageID * 1024 + dummyPageID;
+                stopOffset = (uint)(byteIDinPage + (item.SequenzImageList.Count - 1) * 192);
+                upperPageID = pageID + (stopOffset - stopOffset % 528) / 528;
+                stopOffset = stopOffset % 528;
+                item.StopAdress = upperPageID * 1024 + stopOffset;
                 // The next sequence starts right after the last image of this one, so StopAdress
                 // points to the start of the last image, not its end.
-                byteIDinPage = dummyPageID + 192;
+                byteIDinPage = stopOffset + 192;
                 pageID = upperPageID;
                 if (byteIDinPage >= 528)
                 {
                     byteIDinPage -= 528;
                     pageID += 1;
                 }
-                Timecode++;
+                sequenzID++;
             }
         }
 
