@@ -226,14 +226,14 @@ namespace RGBMatrix
                         // again before it is restarted.
                         Thread.Sleep(10);
                         byte[] bSend = new byte[5];
-                        // Command byte 87; the device acknowledges with 87 followed by 6.
+                        // Command byte 87; the device acknowledges with 87 followed by Ack.
                         bSend[0] = 87;
                         bSend[1] = (byte)BrightnessLevel;
                         bSend[2] = (byte)(R * f);
                         bSend[3] = (byte)(G * f);
                         bSend[4] = (byte)(B * f);
                         byte[] bRecv = device.CommunicateToDevice(bSend, 0, 5);
-                        if (bRecv != null && bRecv[0] == 87 && bRecv[1] == 6)
+                        if (bRecv != null && bRecv[0] == 87 && bRecv[1] == (byte)CommandAcknowledge.Ack)
                         {
                             success = true;
                         }
@@ -284,9 +284,9 @@ namespace RGBMatrix
                         bSend[0] = 119;
                         bSend[1] = (byte)BrightnessLevel;
                         byte[] bRecv = device.CommunicateToDevice(bSend, 0, 10);
-                        // The reply must echo the command byte 119; 21 in the second byte is
-                        // treated as a refusal.
-                        if (bRecv != null && bRecv[0] == 119 && bRecv[1] != 21)
+                        // The reply must echo the command byte 119; ANSWER.NO in the second byte
+                        // is treated as a refusal.
+                        if (bRecv != null && bRecv[0] == 119 && bRecv[1] != (byte)ANSWER.NO)
                         {
                             // Only the low 6 bits of each channel are kept, matching the 0..63
                             // range that UpdateTextBoxes produces.

@@ -415,9 +415,9 @@ namespace RGBMatrix
         private void ButtonLoadFS20Commands_Click(object sender, RoutedEventArgs e)
         {
             bool success = false;
-            // Only devices with product ID 0xE01C can be chosen. Null means the user picked no
-            // device.
-            SiUSBXpDevice myConnectedDevice = SiUSBXPDeviceChooser.GetDeviceFromChooser(new List<ushort>() { 0xE01C }, Owner);
+            // Only FS20RGB-SA devices (product ID MainWindows.PID1) can be chosen. Null means the
+            // user picked no device.
+            SiUSBXpDevice myConnectedDevice = SiUSBXPDeviceChooser.GetDeviceFromChooser(new List<ushort>() { MainWindows.PID1 }, Owner);
             if (myConnectedDevice != null && myConnectedDevice.IsConnected)
             {
                 try
@@ -436,7 +436,7 @@ namespace RGBMatrix
                         temp = myConnectedDevice.CommunicateToDevice(temp, 0, 501);
 
                         // Letztes Kommando muss die eigene ID haben
-                        if ((temp != null) && (temp[0] == 0x46) && (temp[0] != 0x15))
+                        if ((temp != null) && (temp[0] == 0x46) && (temp[0] != (byte)ANSWER.NO))
                         {
                             success = true;
                             FS20CommandList = new ObservableCollection<FS20Command>();

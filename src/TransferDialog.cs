@@ -60,8 +60,8 @@ namespace RGBMatrix
         }
 
         /// <summary>
-        /// Selects what Window_Initialized does: 1 read flash, 2 or 3 write sequences, 4 erase, 5
-        /// OK/cancel question, 6 plain message; any other value shows only Cancel.
+        /// Selects what Window_Initialized does, as a TransferMode: Read, Write_Update or Write_Send,
+        /// Clear, OK (OK/cancel question), NotNeeded (plain message); any other value shows only Cancel.
         /// </summary>
         public static readonly DependencyProperty ModeProperty = DependencyProperty.Register("Mode", typeof(int), typeof(TransferDialog), new UIPropertyMetadata(0));
         public int Mode
@@ -157,7 +157,7 @@ namespace RGBMatrix
         private void PrepareSequenzList()
         {
             int sequenzID = 0;
-            uint pageID = 61;
+            uint pageID = MainWindows.FirstPicturePage;
             uint byteIDinPage = 0;
             uint upperPageID = 0x00;
             uint stopOffset = 0;
@@ -170,16 +170,16 @@ namespace RGBMatrix
                 // Example: offset 0 with 4 images gives 576, so the stop lands on page 62 at
                 // offset 48.
                 stopOffset = (uint)(byteIDinPage + (item.SequenzImageList.Count - 1) * 192);
-                upperPageID = pageID + (stopOffset - stopOffset % 528) / 528;
-                stopOffset = stopOffset % 528;
+                upperPageID = pageID + (stopOffset - stopOffset % MainWindows.PageLenght) / MainWindows.PageLenght;
+                stopOffset = stopOffset % MainWindows.PageLenght;
                 item.StopAdress = upperPageID * 1024 + stopOffset;
                 // The next sequence starts right after the last image of this one, so StopAdress
                 // points to the start of the last image, not its end.
                 byteIDinPage = stopOffset + 192;
                 pageID = upperPageID;
-                if (byteIDinPage >= 528)
+                if (byteIDinPage >= MainWindows.PageLenght)
                 {
-                    byteIDinPage -= 528;
+                    byteIDinPage -= MainWindows.PageLenght;
                     pageID += 1;
                 }
                 sequenzID++;
@@ -215,7 +215,7 @@ namespace RGBMatrix
             {
                 message += "\r\n\r\nWollen Sie die Sequenzen deaktivieren, die einen bereits benutzte Kombination verwenden?\r\nAndernfalls wird die Übertragung abgebrochen und die Einstellung muss manuell geändert werden";
                 // Mode 5 makes the nested dialog a plain question with OK and Cancel.
-                TransferDialog dialog = new TransferDialog() { Owner = this, Mode = 5, Message = message };
+                TransferDialog dialog = new TransferDialog() { Owner = this, Mode = (int)TransferMode.OK, Message = message };
                 if (dialog.ShowDialog().Value)
                 {
                     for (int i = 0; i < sequenzList.Count; i++)
@@ -250,7 +250,7 @@ namespace RGBMatrix
         {
             List<uint> specialPages = new List<uint>();
             ObservableCollection<FlashPage> bytesOfSequenz = new ObservableCollection<FlashPage>();
-            for (int x = 0; x < 61; x++)
+            for (int x = 0; x < MainWindows.FirstPicturePage; x++)
             {
                 bytesOfSequenz.Add(new FlashPage(x, DefaultBytes()));
             }
@@ -269,21 +269,21 @@ namespace RGBMatrix
                     byte[] sequenceBytes = item.GetSequenzBytes();
                     for (int i = 0; i < sequenceBytes.Length; i++)
                     {
-                        if (i < 528 - pageOffset)
+                        if (i < MainWindows.PageLenght - pageOffset)
                         {
                             bytesOfSequenz[pageID].PageBytes[pageOffset + i] = sequenceBytes[i];
                         }
                         else
                         {
-                            bytesOfSequenz[pageID + 1].PageBytes[(pageOffset + i) % 528] = sequenceBytes[i];
+                            bytesOfSequenz[pageID + 1].PageBytes[(pageOffset + i) % MainWindows.PageLenght] = sequenceBytes[i];
                         }
                     }
                 }
-                pageOffset += 32;
+                pageOffset += Sequenz.SequenzLength;
 
-                if (pageOffset >= 528)
+                if (pageOffset >= MainWindows.PageLenght)
                 {
-                    pageOffset = pageOffset % 528;
+                    pageOffset = pageOffset % MainWindows.PageLenght;
                     pageID++;
                 }
                 uint sAdress = item.StartAdress % 1024;
@@ -304,7 +304,7 @@ namespace RGBMatrix
                     }
                     // The whole image fits in this page. Example: offset 300 leaves 228 bytes,
                     // enough for 192.
-                    if (sAdress + 192 < 528)
+                    if (sAdress + 192 < MainWindows.PageLenght)
                     {
                         varImage.ImageToBytes().CopyTo(bytesOfSequenz[(int)sPageID].PageBytes, (int)sAdress);
                         sAdress += 192;
@@ -317,7 +317,7 @@ namespace RGBMatrix
                             bytesOfSequenz[(int)sPageID].PageBytes[sAdress] = bImage[i];
                             // Byte 527 is the last byte of a page; the copy then continues at
                             // offset 0 of the next page.
-                            if (sAdress < 528 - 1)
+                            if (sAdress < MainWindows.PageLenght - 1)
                             {
                                 sAdress++;
                             }
@@ -359,7 +359,7 @@ namespace RGBMatrix
             if (usbDevice != null && usbDevice.IsConnected)
             {
                 // The duplicate FS20 command check runs only for this device product ID.
-                if (usbDevice.PID == 57372)
+                if (usbDevice.PID == MainWindows.PID1)
                 {
                     checkFS20 = CheckFS20Commands();
                 }
@@ -421,12 +421,12 @@ namespace RGBMatrix
                                         Action EmptyDelegate = delegate () { };
                                         // Progress is refreshed every 100 pages in mode 3 and
                                         // every 10 in mode 2.
-                                        if (UIrefresh >= 100 && Mode == 3)
+                                        if (UIrefresh >= 100 && Mode == (int)TransferMode.Write_Send)
                                         {
                                             Progress = (i * 100) / (pages.Count);
                                             UIrefresh = 0;
                                         }
-                                        else if (UIrefresh >= 10 && Mode == 2)
+                                        else if (UIrefresh >= 10 && Mode == (int)TransferMode.Write_Update)
                                         {
                                             Progress = (i * 100) / (pages.Count);
                                             UIrefresh = 0;
@@ -568,24 +568,24 @@ namespace RGBMatrix
                     List<byte> allPageBytes = new List<byte>();
                     // Each page is 528 data bytes after its leading byte; removing index i*528
                     // removes that byte from the page just added.
-                    for (int i = 0; i < 61; i++)
+                    for (int i = 0; i < MainWindows.FirstPicturePage; i++)
                     {
                         allPageBytes.AddRange(flashSnapshot[i].PageBytes);
-                        allPageBytes.RemoveAt((i * 528));
+                        allPageBytes.RemoveAt((i * MainWindows.PageLenght));
                     }
                     // Headers are 32 bytes each. An all-0xFF slot averages to 255 and is treated
                     // as empty.
-                    for (int i = 0; i < 32000; i += 32)
+                    for (int i = 0; i < 32000; i += Sequenz.SequenzLength)
                     {
-                        byte[] sequenceBytes = new byte[32];
+                        byte[] sequenceBytes = new byte[Sequenz.SequenzLength];
                         int checkSUM = 0;
-                        for (int j = 0; j < 32; j++)
+                        for (int j = 0; j < Sequenz.SequenzLength; j++)
                         {
                             sequenceBytes[j] = allPageBytes[i + j];
                             checkSUM += sequenceBytes[j];
                         }
-                        int index = i / 32;
-                        if (checkSUM / 32 != 255)
+                        int index = i / Sequenz.SequenzLength;
+                        if (checkSUM / Sequenz.SequenzLength != 255)
                         {
                             SequenzList.Add(GetUniqName(Sequenz.GetSequenzFromBytes(sequenceBytes, index)));
                         }
@@ -607,9 +607,9 @@ namespace RGBMatrix
                         }
                         else
                         {
-                            byteCounter = 528 - sAdress;
+                            byteCounter = MainWindows.PageLenght - sAdress;
                             byteCounter += sEndAdress + 192;
-                            byteCounter += 528 * (sEndPageID - sPageID - 1);
+                            byteCounter += MainWindows.PageLenght * (sEndPageID - sPageID - 1);
                         }
                         uint imagesCount = (byteCounter / 192);
                         // filter images adresses in sequence
@@ -657,7 +657,7 @@ namespace RGBMatrix
             ObservableCollection<FlashPage> emptyFlashPages = new ObservableCollection<FlashPage>();
             // Mirror of erased flash: 4096 pages filled with 0xFF, stored only if the erase
             // succeeds.
-            for (int x = 0; x <= 4095; x++)
+            for (int x = 0; x <= MainWindows.LastPicturePage; x++)
             {
                 emptyFlashPages.Add(new FlashPage(x, DefaultBytes()));
             }
@@ -723,7 +723,7 @@ namespace RGBMatrix
         /// </summary>
         private byte[] DefaultBytes()
         {
-            byte[] emptySequenceBytes = new byte[528];
+            byte[] emptySequenceBytes = new byte[MainWindows.PageLenght];
             for (int i = 0; i < emptySequenceBytes.Length; i++)
             {
                 emptySequenceBytes[i] = 0xFF;
@@ -746,13 +746,13 @@ namespace RGBMatrix
         /// </summary>
         private void Window_Initialized(object sender, EventArgs e)
         {
-            if (Mode == 2 || Mode == 3)
+            if (Mode == (int)TransferMode.Write_Update || Mode == (int)TransferMode.Write_Send)
             {
                 PrepareSequenzList();
                 SetSequenzList();
                 buttonOk.Visibility = Visibility.Visible;
             }
-            else if (Mode == 4)
+            else if (Mode == (int)TransferMode.Clear)
             {
                 SiUSBXpDevice usbDevice = SiUSBXPDeviceChooser.GetDeviceFromChooser(this.Owner);
                 try
@@ -771,7 +771,7 @@ namespace RGBMatrix
                 }
                 buttonOk.Visibility = Visibility.Visible;
             }
-            else if (Mode == 1)
+            else if (Mode == (int)TransferMode.Read)
             {
                 GetSequenzList();
                 buttonOk.ToolTip = "Übernehmen";
@@ -779,14 +779,14 @@ namespace RGBMatrix
                 buttonOk.Visibility = Visibility.Visible;
                 buttonCancel.Visibility = Visibility.Visible;
             }
-            else if (Mode == 5)
+            else if (Mode == (int)TransferMode.OK)
             {
                 buttonOk.ToolTip = "Ok";
                 buttonCancel.ToolTip = "Abbrechen";
                 buttonOk.Visibility = Visibility.Visible;
                 buttonCancel.Visibility = Visibility.Visible;
             }
-            else if (Mode == 6)
+            else if (Mode == (int)TransferMode.NotNeeded)
             {
                 buttonOk.ToolTip = "Ok";
                 buttonOk.Visibility = Visibility.Visible;
