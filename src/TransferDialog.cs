@@ -214,7 +214,7 @@ namespace RGBMatrix
             if (check)
             {
                 message += "\r\n\r\nWollen Sie die Sequenzen deaktivieren, die einen bereits benutzte Kombination verwenden?\r\nAndernfalls wird die Übertragung abgebrochen und die Einstellung muss manuell geändert werden";
-                // Mode 5 makes the nested dialog a plain question with OK and Cancel.
+                // TransferMode.OK makes the nested dialog a plain question with OK and Cancel.
                 TransferDialog dialog = new TransferDialog() { Owner = this, Mode = (int)TransferMode.OK, Message = message };
                 if (dialog.ShowDialog().Value)
                 {
@@ -419,8 +419,8 @@ namespace RGBMatrix
                                             FlashPages.Add(pages[i]);
                                         }
                                         Action EmptyDelegate = delegate () { };
-                                        // Progress is refreshed every 100 pages in mode 3 and
-                                        // every 10 in mode 2.
+                                        // Progress is refreshed every 100 pages in Write_Send
+                                        // and every 10 in Write_Update.
                                         if (UIrefresh >= 100 && Mode == (int)TransferMode.Write_Send)
                                         {
                                             Progress = (i * 100) / (pages.Count);
